@@ -256,14 +256,9 @@ namespace XrefOffset
         {
             Document doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
 
-            int maj = Bricscad.ApplicationServices.Application.Version.Major;
-            int min = Bricscad.ApplicationServices.Application.Version.Minor;
-            int bld = Bricscad.ApplicationServices.Application.Version.Build;
-
-            // For major version 20 the minor and build parts must both be high enough. For
-            // example, 20.2.10 takes the first branch, but 20.3.5 does not, because the build is
-            // checked on its own.
-            if (maj > 20 || (maj >= 20 && min >= 2 && bld >= 10))
+            // Versions from 20.2.10 on take the first branch: the whole version is compared, part
+            // by part, so 20.3.5 and 21.0.0 take it too, and 20.2.9 does not.
+            if (Bricscad.ApplicationServices.Application.Version >= new Version(20, 2, 10))
             {
                 doc.Editor.WriteMessage(global::Text.StringTable.LoadString16() + Bricscad.ApplicationServices.Application.Version.ToString() + global::Text.StringTable.LoadString17());
 

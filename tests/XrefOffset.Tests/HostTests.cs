@@ -93,6 +93,16 @@ namespace XrefOffset.Tests
             }
         }
 
+        [Theory]
+        [InlineData("20.3.5", true)]
+        [InlineData("20.2.9", false)]
+        public void TheBannerComparesTheWholeVersionWith20_2_10(string version, bool first)
+        {
+            string output = Host("--version " + version + " " + Drawing("plan.txt"), NetLoad, "QUIT");
+
+            Assert.Contains(Banner(version, first), output);
+        }
+
         [Fact]
         public void XOffsetLayerSavesTheChoiceAndEnterKeepsIt()
         {
