@@ -241,9 +241,9 @@ namespace Bricscad.EditorInput
         /// <summary>The object of the current space under the point: its outermost container when it is nested.</summary>
         ObjectId Pick(Point3d point)
         {
-            List<ObjectId> containers = new List<ObjectId>();
-            Entity found = Find(document.Database.ModelSpace.Contents, Matrix3d.Identity, point, containers);
-            return containers.Count > 0 ? containers[containers.Count - 1] : found?.ObjectId ?? ObjectId.Null;
+            PromptNestedEntityResult nested = GetNestedEntity(new PromptNestedEntityOptions("") { NonInteractivePickPoint = point, UseNonInteractivePickPoint = true });
+            ObjectId[] containers = nested.GetContainers();
+            return containers.Length > 0 ? containers[containers.Length - 1] : nested.ObjectId;
         }
 
         /// <summary>
