@@ -3,6 +3,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -86,9 +87,10 @@ namespace XrefOffset
                         foreach (ObjectId id in _Pickedlist)
                         {
                             // The third argument opens erased objects too, so an id erased earlier
-                            // does not throw here.
+                            // does not throw here, and it is not erased a second time.
                             DBObject obj = tr.GetObject(id, OpenMode.ForWrite, true);
-                            obj.Erase();
+                            if (!obj.IsErased)
+                                obj.Erase();
                         }
                         tr.Commit();
                     }
@@ -160,13 +162,15 @@ namespace XrefOffset
                 RegistryKey key2 = Registry.CurrentUser.CreateSubKey(global::Text.StringTable.LoadString07());
 
                 key2.SetValue(global::Text.StringTable.LoadString08(), (_xlayer) ? 1 : 0, RegistryValueKind.DWord);
+                key2.Close();
             }
 
         }
         #region CAD Version Validation
         /// <summary>
-        /// Takes the first four characters of the system variable as a number. When the value is
-        /// missing or does not parse, the result is false.
+        /// Takes the first four characters of the system variable as a number, with a point for the
+        /// decimal separator, and compares its whole part. When the value is missing or does not
+        /// parse, the result is false.
         /// </summary>
         public static bool ValidCadVersion(double maxversion)
         {
@@ -176,7 +180,7 @@ namespace XrefOffset
             val = Bricscad.ApplicationServices.Application.GetSystemVariable(global::Text.StringTable.LoadString09()) as string;
             double cadver;
             // Substring(0, 4) throws when the value is shorter than four characters.
-            if (!string.IsNullOrEmpty(val) && double.TryParse(val.Substring(0, 4), out cadver) && cadver <= maxversion) ok = true;
+            if (!string.IsNullOrEmpty(val) && double.TryParse(val.Substring(0, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out cadver) && Math.Floor(cadver) <= maxversion) ok = true;
 
             return ok;
         }
@@ -205,6 +209,7 @@ namespace XrefOffset
             catch
             {
             }
+            keyXO?.Close();
 
             Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
 
@@ -528,9 +533,6 @@ namespace XrefOffset
                                     ed.WriteMessage(global::Text.StringTable.LoadString24() + ex.Message);
                                 }
                                 newId = entinCurrentDB.ObjectId;
-                                // The copy is recorded for CleanUp even when copying the layer
-                                // failed.
-                                _Pickedlist.Add(newId);
 
 
                                 try
@@ -564,6 +566,9 @@ namespace XrefOffset
                                 }
 
                                 tr.Commit();
+                                // The copy is recorded for CleanUp once it is committed, even when
+                                // copying the layer failed.
+                                _Pickedlist.Add(newId);
 
                                 return newId;
 
@@ -590,7 +595,7 @@ namespace XrefOffset
 
         /// <summary>
         /// The second transaction argument is never used inside. The xref layer table is read in a
-        /// transaction of its own.
+        /// transaction of its own, which stays open while the layer is looked up and cloned.
         /// </summary>
         private static void CopySourceLayer(Teigha.DatabaseServices.Entity ent, Teigha.DatabaseServices.Entity entInCurDB, ObjectId[] containersId, Transaction trCurDB, Transaction trXDB)
         {
@@ -620,25 +625,27 @@ namespace XrefOffset
                 Database xdb = GetDatabase(ent.Database.Filename);
                 LayerTable lt;
                 using (Transaction tr = xdb.TransactionManager.StartTransaction())
-                { lt = (LayerTable)tr.GetObject(xdb.LayerTableId, OpenMode.ForRead); }
+                {
+                    lt = (LayerTable)tr.GetObject(xdb.LayerTableId, OpenMode.ForRead);
 
-                string layername = SourceEntity.Layer;
-                // When the layer name contains the separator, only the part after its first
-                // occurrence is kept, which gives the name as it appears in the xref file.
-                if (layername.Contains(global::Text.StringTable.LoadString29()))
-                    layername = layername.Substring(layername.IndexOf(global::Text.StringTable.LoadString29()) + 1);
+                    string layername = SourceEntity.Layer;
+                    // When the layer name contains the separator, only the part after its first
+                    // occurrence is kept, which gives the name as it appears in the xref file.
+                    if (layername.Contains(global::Text.StringTable.LoadString29()))
+                        layername = layername.Substring(layername.IndexOf(global::Text.StringTable.LoadString29()) + 1);
 
-                // The layer table indexer throws when the name is not in the xref, and the caller
-                // catches that and reports it.
-                ObjectId sourceid = lt[layername];
-                IdMapping idMap = new IdMapping();
-                Teigha.DatabaseServices.ObjectIdCollection ids = new Teigha.DatabaseServices.ObjectIdCollection();
-                ids.Add(sourceid);
-                // Only the layer record is cloned into the host layer table, and an existing layer
-                // of the same name is kept.
-                xdb.WblockCloneObjects(ids, entInCurDB.Database.LayerTableId, idMap, DuplicateRecordCloning.Ignore, false);
-                ObjectId newId = idMap.Lookup(sourceid).Value;
-                entInCurDB.LayerId = newId;
+                    // The layer table indexer throws when the name is not in the xref, and the caller
+                    // catches that and reports it.
+                    ObjectId sourceid = lt[layername];
+                    IdMapping idMap = new IdMapping();
+                    Teigha.DatabaseServices.ObjectIdCollection ids = new Teigha.DatabaseServices.ObjectIdCollection();
+                    ids.Add(sourceid);
+                    // Only the layer record is cloned into the host layer table, and an existing layer
+                    // of the same name is kept.
+                    xdb.WblockCloneObjects(ids, entInCurDB.Database.LayerTableId, idMap, DuplicateRecordCloning.Ignore, false);
+                    ObjectId newId = idMap.Lookup(sourceid).Value;
+                    entInCurDB.LayerId = newId;
+                }
             }
         }
 

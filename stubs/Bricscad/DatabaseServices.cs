@@ -111,6 +111,7 @@ namespace Teigha.DatabaseServices
         public Handle Handle { get; internal set; }
         public ObjectId OwnerId { get; internal set; }
         public bool IsErased { get; private set; }
+        internal int OpenCount { get; set; }
         public ResultBuffer XData { get; set; }
 
         public ObjectId ObjectId => Database == null ? ObjectId.Null : new ObjectId(this);
@@ -196,7 +197,8 @@ namespace Teigha.DatabaseServices
     {
         internal readonly Dictionary<string, ObjectId> Layers = new Dictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
 
-        public ObjectId this[string name] => Layers[name];
+        /// <summary>As in the CAD, a closed table can't be read: it must be open in a transaction.</summary>
+        public ObjectId this[string name] => OpenCount > 0 ? Layers[name] : throw new InvalidOperationException("eNotOpenForRead");
     }
 
     public class BlockTableRecord : DBObject
@@ -226,15 +228,22 @@ namespace Teigha.DatabaseServices
         public Transaction StartTransaction() => new Transaction();
     }
 
-    /// <summary>A plain transaction: objects are changed in place, and there is no undo.</summary>
+    /// <summary>
+    /// A plain transaction: objects are changed in place, and there is no undo. The objects that it
+    /// opens are closed again when it ends.
+    /// </summary>
     public class Transaction : IDisposable
     {
+        readonly List<DBObject> opened = new List<DBObject>();
+
         public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
 
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
         {
             if (id.Target == null || id.Target.IsErased && !openErased)
                 throw new InvalidOperationException(id.Target == null ? "eNullObjectId" : "eWasErased");
+            id.Target.OpenCount++;
+            opened.Add(id.Target);
             return id.Target;
         }
 
@@ -248,6 +257,9 @@ namespace Teigha.DatabaseServices
 
         public void Dispose()
         {
+            foreach (DBObject obj in opened)
+                obj.OpenCount--;
+            opened.Clear();
         }
     }
 

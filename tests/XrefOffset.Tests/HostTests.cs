@@ -24,10 +24,10 @@ namespace XrefOffset.Tests
 
         static string NewHome() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
-        static string Host(string arguments, params string[] lines) => HostIn(NewHome(), null, arguments, lines);
+        static string Host(string arguments, params string[] lines) => HostIn(NewHome(), null, null, arguments, lines);
 
-        /// <summary>Runs the host, with that home folder and display, to the end of the typed lines and answers what it printed.</summary>
-        static string HostIn(string home, string display, string arguments, params string[] lines)
+        /// <summary>Runs the host, with that home folder, display and locale, to the end of the typed lines and answers what it printed.</summary>
+        static string HostIn(string home, string display, string locale, string arguments, params string[] lines)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Bricscad.exe") + "\" " + arguments)
             {
@@ -39,6 +39,8 @@ namespace XrefOffset.Tests
             start.EnvironmentVariables["HOME"] = home;
             if (display != null)
                 start.EnvironmentVariables["DISPLAY"] = display;
+            if (locale != null)
+                start.EnvironmentVariables["LC_ALL"] = locale;
             using (Process host = Process.Start(start))
             {
                 host.StandardInput.Write(string.Join("\n", lines) + "\n");
@@ -80,7 +82,7 @@ namespace XrefOffset.Tests
                 click.EnvironmentVariables["DISPLAY"] = display;
                 using (Process user = Process.Start(click))
                 {
-                    string output = HostIn(NewHome(), display, "--version 26.0.0 " + Drawing("plan.txt"), NetLoad, Offset("20.5,0"), "QUIT");
+                    string output = HostIn(NewHome(), display, null, "--version 26.0.0 " + Drawing("plan.txt"), NetLoad, Offset("20.5,0"), "QUIT");
 
                     Assert.True(user.WaitForExit(10000) && user.ExitCode == 0);
                     Assert.DoesNotContain(Strings.LoadString15(), output);
@@ -91,6 +93,16 @@ namespace XrefOffset.Tests
             {
                 xvfb.Kill();
             }
+        }
+
+        [Theory]
+        [InlineData("25.9.0", null)]
+        [InlineData("25.0.0", "de_DE.UTF-8")]
+        public void AnyVersion25LoadsWhateverTheDecimalSeparator(string version, string locale)
+        {
+            string output = HostIn(NewHome(), null, locale, "--version " + version + " " + Drawing("plan.txt"), NetLoad, "QUIT");
+
+            Assert.Contains(Strings.LoadString15(), output);
         }
 
         [Theory]
@@ -107,8 +119,8 @@ namespace XrefOffset.Tests
         public void XOffsetLayerSavesTheChoiceAndEnterKeepsIt()
         {
             string home = NewHome(), current = Strings.LoadString05();
-            string first = HostIn(home, null, Drawing("plan.txt"), NetLoad, "XOFFSETLAYER", current.ToLowerInvariant(), "QUIT");
-            string second = HostIn(home, null, Drawing("plan.txt"), NetLoad, "XOFFSETLAYER", "", Offset("100,52"), "QUIT");
+            string first = HostIn(home, null, null, Drawing("plan.txt"), NetLoad, "XOFFSETLAYER", current.ToLowerInvariant(), "QUIT");
+            string second = HostIn(home, null, null, Drawing("plan.txt"), NetLoad, "XOFFSETLAYER", "", Offset("100,52"), "QUIT");
 
             Assert.Contains("<" + Strings.LoadString06() + ">: ", first);
             Assert.Contains("<" + current + ">: ", second);
