@@ -19,12 +19,10 @@ public class StartUp_Class_0 : Teigha.Runtime.IExtensionApplication
         // licence code loads can already be resolved.
         LoadSharedAssemblies.LoadSharedDlls.Patch(AppDomain.CurrentDomain, System.Reflection.Assembly.GetExecutingAssembly());
         global::PluginHost.LicenseBootstrap.InitializeLicense();
-        return;
     }
     void Teigha.Runtime.IExtensionApplication.Terminate()
     {
         // Shutdown is an empty hook, so unloading releases nothing.
         global::PluginHost.LicenseBootstrap.Shutdown();
-        return;
     }
 }

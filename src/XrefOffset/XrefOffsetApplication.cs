@@ -133,15 +133,13 @@ namespace XrefOffset
             // Convert.ToInt64 throws on text that is not hex. GetEditObjectId's catch then reports
             // the error.
             long handleVal = Convert.ToInt64(x64Handle, 16);
-            Handle h1 = new Handle(handleVal);
-            return db.GetObjectId(false, h1, 0);
+            return db.GetObjectId(false, new Handle(handleVal), 0);
         }
 
         [CommandMethod("JTBPLUGINS", "XOFFSETLAYER", CommandFlags.Modal)]
         public static void XrefOffsetLayer()
         {
             Document doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-            Database db = doc.Database;
             Editor ed = doc.Editor;
 
             PromptKeywordOptions keyOps = new PromptKeywordOptions(global::Text.StringTable.LoadString04());
@@ -155,7 +153,7 @@ namespace XrefOffset
 
             if (res.Status == PromptStatus.OK)
             {
-                _xlayer = (res.StringResult == global::Text.StringTable.LoadString05()) ? true : false;
+                _xlayer = res.StringResult == global::Text.StringTable.LoadString05();
 
                 // The choice is saved as 1 or 0 under the current user's key.
                 // InitializeApplication reads it back at the next load.
@@ -175,9 +173,7 @@ namespace XrefOffset
         public static bool ValidCadVersion(double maxversion)
         {
             bool ok = false;
-            string val = string.Empty;
-
-            val = Bricscad.ApplicationServices.Application.GetSystemVariable(global::Text.StringTable.LoadString09()) as string;
+            string val = Bricscad.ApplicationServices.Application.GetSystemVariable(global::Text.StringTable.LoadString09()) as string;
             double cadver;
             // Substring(0, 4) throws when the value is shorter than four characters.
             if (!string.IsNullOrEmpty(val) && double.TryParse(val.Substring(0, 4), NumberStyles.Float, CultureInfo.InvariantCulture, out cadver) && Math.Floor(cadver) <= maxversion) ok = true;
@@ -327,7 +323,7 @@ namespace XrefOffset
         {
             // _busy stops re-entry while the selection is being replaced, since GetEditObjectId
             // itself prompts for a nested entity.
-            if (_busy == false && e.Result.Status == PromptStatus.OK)
+            if (!_busy && e.Result.Status == PromptStatus.OK)
             {
                 if (_Pickedlist == null)
                     _Pickedlist = new Teigha.DatabaseServices.ObjectIdCollection();
@@ -406,7 +402,6 @@ namespace XrefOffset
             try
             {
                 Database db = id.Database;//cuurent Host database
-                Teigha.DatabaseServices.Entity entToEdit = null;//object let to edit
 
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
@@ -583,9 +578,7 @@ namespace XrefOffset
             catch (System.Exception ex)
             {
                 System.Diagnostics.FileVersionInfo fileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string productName = fileVersionInfo.CompanyName;
-                productName = fileVersionInfo.ProductName;
-                string productVersion = fileVersionInfo.ProductVersion;
+                string productName = fileVersionInfo.ProductName;
                 ed.WriteMessage(global::Text.StringTable.LoadString25() + ex.Message + global::Text.StringTable.LoadString26() + productName + global::Text.StringTable.LoadString27());
 
                 return Teigha.DatabaseServices.ObjectId.Null;
