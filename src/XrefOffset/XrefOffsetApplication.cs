@@ -128,11 +128,11 @@ namespace XrefOffset
         /// Converts a handle string (the base-16 text of a Handle) back into an id in another
         /// database. For example, "1A3" becomes 419.
         /// </summary>
-        static ObjectId GetEntityId(string x64Handle, Database db)
+        static ObjectId GetEntityId(string hexHandle, Database db)
         {
             // Convert.ToInt64 throws on text that is not hex. GetEditObjectId's catch then reports
             // the error.
-            long handleVal = Convert.ToInt64(x64Handle, 16);
+            long handleVal = Convert.ToInt64(hexHandle, 16);
             return db.GetObjectId(false, new Handle(handleVal), 0);
         }
 
@@ -157,10 +157,10 @@ namespace XrefOffset
 
                 // The choice is saved as 1 or 0 under the current user's key.
                 // InitializeApplication reads it back at the next load.
-                RegistryKey key2 = Registry.CurrentUser.CreateSubKey(global::Text.StringTable.LoadString07());
+                RegistryKey key = Registry.CurrentUser.CreateSubKey(global::Text.StringTable.LoadString07());
 
-                key2.SetValue(global::Text.StringTable.LoadString08(), (_xlayer) ? 1 : 0, RegistryValueKind.DWord);
-                key2.Close();
+                key.SetValue(global::Text.StringTable.LoadString08(), (_xlayer) ? 1 : 0, RegistryValueKind.DWord);
+                key.Close();
             }
 
         }
@@ -551,9 +551,9 @@ namespace XrefOffset
 
                                 // Applying each container's BlockTransform in order carries the
                                 // copy from the nested block into host coordinates.
-                                foreach (ObjectId containterId in containersId)
+                                foreach (ObjectId containerId in containersId)
                                 {
-                                    BlockReference br = tr.GetObject(containterId, OpenMode.ForRead) as BlockReference;
+                                    BlockReference br = tr.GetObject(containerId, OpenMode.ForRead) as BlockReference;
                                     if (br != null)
                                     {
                                         entinCurrentDB.TransformBy(br.BlockTransform);
