@@ -17,7 +17,7 @@ public class StartUp_Class_0 : Teigha.Runtime.IExtensionApplication
     {
         // Shared assemblies are patched into the AppDomain before licence set-up, so anything the
         // licence code loads can already be resolved.
-        LoadSharedAssemblies.LoadSharedDlls.Patch(AppDomain.CurrentDomain, System.Reflection.Assembly.GetExecutingAssembly());
+        LoadSharedAssemblies.LoadSharedDlls.Patch(AppDomain.CurrentDomain, Assembly.GetExecutingAssembly());
         global::PluginHost.LicenseBootstrap.InitializeLicense();
     }
     void Teigha.Runtime.IExtensionApplication.Terminate()

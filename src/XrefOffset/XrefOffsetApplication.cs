@@ -32,12 +32,12 @@ namespace XrefOffset
         /// Ids of temporary copies made in the current drawing. CleanUp erases them when the
         /// document lock mode changes.
         /// </summary>
-        static Teigha.DatabaseServices.ObjectIdCollection _Pickedlist = new Teigha.DatabaseServices.ObjectIdCollection();
+        static ObjectIdCollection _Pickedlist = new ObjectIdCollection();
         /// <summary>
         /// Caches one Database per xref file name, so repeated picks reuse an open document or a
         /// side database. Only side databases are disposed at CleanUp.
         /// </summary>
-        static Dictionary<string, Teigha.DatabaseServices.Database> _DatabaseDictionary = new Dictionary<string, Teigha.DatabaseServices.Database>();
+        static Dictionary<string, Database> _DatabaseDictionary = new Dictionary<string, Database>();
         const int _levelmax = 5;
         private static bool _xlayer = false;
         static Point3d? _lastPoint3d;
@@ -326,16 +326,16 @@ namespace XrefOffset
             if (!_busy && e.Result.Status == PromptStatus.OK)
             {
                 if (_Pickedlist == null)
-                    _Pickedlist = new Teigha.DatabaseServices.ObjectIdCollection();
+                    _Pickedlist = new ObjectIdCollection();
                 Editor ed = sender as Editor;
 
-                Teigha.DatabaseServices.ObjectId newId = GetEditObjectId(e.Result.ObjectId, ed, e.Result.PickedPoint);
-                if (newId != Teigha.DatabaseServices.ObjectId.Null)//we have new entity to open at first pick
+                ObjectId newId = GetEditObjectId(e.Result.ObjectId, ed, e.Result.PickedPoint);
+                if (newId != ObjectId.Null)//we have new entity to open at first pick
                 {
                     _busy = true;
                     // The IntPtr of -1 and NotSpecified mark this as a substituted pick.
                     // OnPromptForSelectionEnding skips objects marked NotSpecified.
-                    Bricscad.EditorInput.SelectedObject newSelection = new Bricscad.EditorInput.SelectedObject(newId, Bricscad.EditorInput.SelectionMethod.NotSpecified, new System.IntPtr(-1));
+                    SelectedObject newSelection = new SelectedObject(newId, SelectionMethod.NotSpecified, new IntPtr(-1));
                     e.ReplaceSelectedObject(newSelection);
                     _busy = false;
                 }
@@ -369,7 +369,7 @@ namespace XrefOffset
             if (e.Selection != null && e.Selection.Count == 1)
             {
                 Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
-                Teigha.DatabaseServices.ObjectId id = e.Selection.GetObjectIds()[0];
+                ObjectId id = e.Selection.GetObjectIds()[0];
                 if (!_lastPoint3d.HasValue)
                     return;
                 Point3d lastpoint3d = _lastPoint3d.Value;
@@ -379,10 +379,10 @@ namespace XrefOffset
                 if (so.SelectionMethods == SelectionMethod.NotSpecified)
                     return;
 
-                Teigha.DatabaseServices.ObjectId newId = GetEditObjectId(id, ed, lastpoint3d);
-                if (newId != Teigha.DatabaseServices.ObjectId.Null)//we have new entity to replace
+                ObjectId newId = GetEditObjectId(id, ed, lastpoint3d);
+                if (newId != ObjectId.Null)//we have new entity to replace
                 {
-                    so = new Bricscad.EditorInput.SelectedObject(newId, Bricscad.EditorInput.SelectionMethod.NotSpecified, new System.IntPtr(-1));
+                    so = new SelectedObject(newId, SelectionMethod.NotSpecified, new IntPtr(-1));
                     // The new object is added before index 0 is removed, so the selection is never
                     // empty in between.
                     e.Add(so);
@@ -397,7 +397,7 @@ namespace XrefOffset
         /// Returns a copy in the current space of the nested entity found under the point, moved
         /// into world placement. Returns Null when nothing applies or on any error.
         /// </summary>
-        private static Teigha.DatabaseServices.ObjectId GetEditObjectId(Teigha.DatabaseServices.ObjectId id, Editor ed, Point3d currentPoint)
+        private static ObjectId GetEditObjectId(ObjectId id, Editor ed, Point3d currentPoint)
         {
             try
             {
@@ -435,10 +435,10 @@ namespace XrefOffset
                         if (btr != null || isDimension) //valid reference
                         {
 
-                            Bricscad.EditorInput.PromptNestedEntityOptions pneo = new Bricscad.EditorInput.PromptNestedEntityOptions(global::Text.StringTable.LoadString22());
+                            PromptNestedEntityOptions pneo = new PromptNestedEntityOptions(global::Text.StringTable.LoadString22());
                             pneo.NonInteractivePickPoint = currentPoint;
                             pneo.UseNonInteractivePickPoint = true;
-                            Bricscad.EditorInput.PromptNestedEntityResult pner = ed.GetNestedEntity(pneo);
+                            PromptNestedEntityResult pner = ed.GetNestedEntity(pneo);
 
                             if (pner.Status == PromptStatus.OK)
                             {
@@ -451,7 +451,7 @@ namespace XrefOffset
                                     // The commit comes before the return, so the counter state
                                     // stays as it was and nothing new is added.
                                     tr.Commit();
-                                    return Teigha.DatabaseServices.ObjectId.Null;
+                                    return ObjectId.Null;
                                 }
                                 else
                                 {
@@ -474,16 +474,16 @@ namespace XrefOffset
                                     xObj = tr.GetObject(xobjId, OpenMode.ForRead);
                                 }
 
-                                if (xObj is DBText || xObj is MText || !(xObj is Teigha.DatabaseServices.Entity))
+                                if (xObj is DBText || xObj is MText || !(xObj is Entity))
                                 {//these object cannot edit as of now
                                     // Returning here disposes the transaction without a commit, so
                                     // nothing is added.
-                                    return Teigha.DatabaseServices.ObjectId.Null;
+                                    return ObjectId.Null;
                                 }
 
-                                Teigha.DatabaseServices.Entity sobj = (Teigha.DatabaseServices.Entity)xObj;
+                                Entity sobj = (Entity)xObj;
 
-                                Teigha.DatabaseServices.Entity entinCurrentDB = null;
+                                Entity entinCurrentDB = null;
                                 ObjectId newId;
                                 BlockTableRecord curBTR = tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
 
@@ -492,7 +492,7 @@ namespace XrefOffset
                                 // across with WblockCloneObjects instead.
                                 if (sobj.Database == db)//for dimension
                                 {
-                                    entinCurrentDB = sobj.Clone() as Teigha.DatabaseServices.Entity;
+                                    entinCurrentDB = sobj.Clone() as Entity;
                                     curBTR.AppendEntity(entinCurrentDB);
                                     tr.AddNewlyCreatedDBObject(entinCurrentDB, true);
 
@@ -503,21 +503,21 @@ namespace XrefOffset
                                     // The entity is found again by handle in the cached database,
                                     // so the clone source comes from a database this code
                                     // controls.
-                                    Teigha.DatabaseServices.ObjectId sourceid = GetEntityId(sobj.Handle.ToString(), xdb);
+                                    ObjectId sourceid = GetEntityId(sobj.Handle.ToString(), xdb);
 
                                     IdMapping idMap = new IdMapping();
-                                    Teigha.DatabaseServices.ObjectIdCollection ids = new Teigha.DatabaseServices.ObjectIdCollection();
+                                    ObjectIdCollection ids = new ObjectIdCollection();
                                     ids.Add(sourceid);
                                     // DuplicateRecordCloning.Ignore keeps existing host records,
                                     // such as layers, instead of overwriting them.
                                     xdb.WblockCloneObjects(ids, curBTR.ObjectId, idMap, DuplicateRecordCloning.Ignore, false);
                                     newId = idMap.Lookup(sourceid).Value;
-                                    entinCurrentDB = tr.GetObject(newId, OpenMode.ForWrite) as Teigha.DatabaseServices.Entity;
+                                    entinCurrentDB = tr.GetObject(newId, OpenMode.ForWrite) as Entity;
 
                                 }
 
                                 if (entinCurrentDB == null)
-                                    return Teigha.DatabaseServices.ObjectId.Null;
+                                    return ObjectId.Null;
 
                                 try
                                 {
@@ -577,23 +577,23 @@ namespace XrefOffset
             }
             catch (System.Exception ex)
             {
-                System.Diagnostics.FileVersionInfo fileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                 string productName = fileVersionInfo.ProductName;
                 ed.WriteMessage(global::Text.StringTable.LoadString25() + ex.Message + global::Text.StringTable.LoadString26() + productName + global::Text.StringTable.LoadString27());
 
-                return Teigha.DatabaseServices.ObjectId.Null;
+                return ObjectId.Null;
             }
-            return Teigha.DatabaseServices.ObjectId.Null;
+            return ObjectId.Null;
         }
 
         /// <summary>
         /// The second transaction argument is never used inside. The xref layer table is read in a
         /// transaction of its own, which stays open while the layer is looked up and cloned.
         /// </summary>
-        private static void CopySourceLayer(Teigha.DatabaseServices.Entity ent, Teigha.DatabaseServices.Entity entInCurDB, ObjectId[] containersId, Transaction trCurDB, Transaction trXDB)
+        private static void CopySourceLayer(Entity ent, Entity entInCurDB, ObjectId[] containersId, Transaction trCurDB, Transaction trXDB)
         {
             //get the source drawing environment
-            Teigha.DatabaseServices.Entity SourceEntity;
+            Entity SourceEntity;
 
             Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
 
@@ -631,7 +631,7 @@ namespace XrefOffset
                     // catches that and reports it.
                     ObjectId sourceid = lt[layername];
                     IdMapping idMap = new IdMapping();
-                    Teigha.DatabaseServices.ObjectIdCollection ids = new Teigha.DatabaseServices.ObjectIdCollection();
+                    ObjectIdCollection ids = new ObjectIdCollection();
                     ids.Add(sourceid);
                     // Only the layer record is cloned into the host layer table, and an existing layer
                     // of the same name is kept.
@@ -642,7 +642,7 @@ namespace XrefOffset
             }
         }
 
-        private static Teigha.DatabaseServices.Entity GetLayerSourceEntity(Teigha.DatabaseServices.Entity ent, ObjectId[] containersId, Transaction tr)
+        private static Entity GetLayerSourceEntity(Entity ent, ObjectId[] containersId, Transaction tr)
         {//to follow the Edit XREF Nested fucntionality and change the source entity with containing Xreff layer properties
             // An entity on any layer other than the one named here keeps its own layer. Otherwise
             // the first container that is not on that layer supplies the layer.
@@ -655,7 +655,7 @@ namespace XrefOffset
             for (int i = 0; i < containersId.Length; i++)
             {
                 ObjectId item = containersId[i];
-                Teigha.DatabaseServices.Entity itemEnt = (Teigha.DatabaseServices.Entity)tr.GetObject(item, OpenMode.ForRead);
+                Entity itemEnt = (Entity)tr.GetObject(item, OpenMode.ForRead);
                 if (itemEnt.Layer != global::Text.StringTable.LoadString30())
                     return itemEnt;
             }
